@@ -77,9 +77,9 @@ namespace Bubbler
 			Brush brush = new SolidBrush(Color.White);
 
 	        Bitmap texture = null;
-	        if (fillType == Colorer.FillType.Starburst ||
-	            fillType == Colorer.FillType.Herringbone ||
-	            fillType == Colorer.FillType.BrickEnd)
+	        if (fillType == Colorer.FillType.Sponge ||
+	            fillType == Colorer.FillType.Crayon ||
+	            fillType == Colorer.FillType.Canvas)
 	        {
 	            // The texture is sized to the scaled outline's bounds, rounded up so the fill
 	            // covers fractional edges; a brush created from it is never transformed, so the
@@ -94,7 +94,7 @@ namespace Bubbler
 	        if (texture != null)
 	            texture.Dispose();
 
-			if(fillType != Colorer.FillType.NoOutline)
+			if(fillType != Colorer.FillType.NoOutlines)
 			{
 				Pen pen = new Pen(Color.Black, zoom * Shape.borderWidth);
 				pen.LineJoin = LineJoin.Round;

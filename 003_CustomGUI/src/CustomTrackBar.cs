@@ -11,6 +11,7 @@ namespace CustomGUI
             : base(new TrackBar())
         {
             // Height is set to fit a standard tool strip row.
+            TrackBarControl.AutoSize = false;
             TrackBarControl.Height = 22;
         }
 

@@ -633,6 +633,7 @@ namespace Segmentation
                 pixels.Add(new Point(width, 0));
                 pixels.Add(new Point(width, height));
                 pixels.Add(new Point(0, height));
+                pixels.Add(new Point(0, 0));
                 Piece piece = new Piece(0, -1, groupId, pixels);
                 assembly.pieces.Add(piece);
                 assembly.external = true;

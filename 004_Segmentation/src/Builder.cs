@@ -196,9 +196,7 @@ namespace Segmentation
 			{
 				for(int i = prevEdgeLevelOffset; i < levelEdgeOffset; ++i)
 				{
-					// Areas are stored as short, so a parent edge longer than 32767 base edges
-					// wraps.
-					pyramid.edgeArea[pyramid.edgeParent[i]] = (short)(pyramid.edgeArea[pyramid.edgeParent[i]] + pyramid.edgeArea[i]);
+					pyramid.edgeArea[pyramid.edgeParent[i]] = pyramid.edgeArea[pyramid.edgeParent[i]] + pyramid.edgeArea[i];
 				}
 			}
 			
@@ -286,7 +284,7 @@ namespace Segmentation
 			//Accumulate pixel areas
 			for(int i = ptrPrevLevelOffset; i < ptrLevelOffset; ++i)
 			{
-				pyramid.pixelArea[pyramid.pixelParent[i]] = (short)(pyramid.pixelArea[pyramid.pixelParent[i]] + pyramid.pixelArea[i]);
+				pyramid.pixelArea[pyramid.pixelParent[i]] = pyramid.pixelArea[pyramid.pixelParent[i]] + pyramid.pixelArea[i];
 			}
 			
 			//Zero pixel values

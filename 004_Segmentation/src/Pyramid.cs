@@ -472,7 +472,7 @@ namespace Segmentation
 			int group = pixelGroup[x + y * width];
 			Group mGroup;
 			if (group == -1) { return Color.White; }
-			else { mGroup = (Group)groups[group]; return (Lab2RGB(Color.FromArgb((byte)mGroup.groupValue0, (byte)mGroup.groupValue1, (byte)mGroup.groupValue2))); }
+			else { mGroup = (Group)groups[group]; return (Lab2RGB(Color.FromArgb((byte)Math.Round(mGroup.groupValue0), (byte)Math.Round(mGroup.groupValue1), (byte)Math.Round(mGroup.groupValue2)))); }
 		}
 
 		/// <summary>

@@ -432,7 +432,8 @@ namespace Sketcher
 				(marked0[leftPixel.X+leftPixel.Y*width] || marked0[rightPixel.X+rightPixel.Y*width]))
 			{
 				if(node1.X==node2.X && node1.X>0 && node1.X<width && Math.Abs(node1.Y-node2.Y)==1)
-					edges[2*(node1.X-1)+Math.Min(node1.Y,node2.Y)*(2*width-1)] = value;
+					// The last row has only right edges, one slot per pixel.
+					edges[(Math.Min(node1.Y,node2.Y)==height-1 ? node1.X-1 : 2*(node1.X-1))+Math.Min(node1.Y,node2.Y)*(2*width-1)] = value;
 				else if(node1.Y==node2.Y && node1.Y>0 && node1.Y<height && Math.Abs(node1.X-node2.X)==1)
 				{
 					// At the right boundary the last column has no horizontal link slot, so the

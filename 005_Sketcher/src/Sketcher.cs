@@ -472,7 +472,6 @@ namespace Sketcher
                 }
                 else                        // draw on same line
                 {
-                    l.Add(p);
                     // lines.Count is the index this piece will get when it is added.
                     map[p.X + p.Y * width] = lines.Count;
                 }
@@ -816,16 +815,16 @@ namespace Sketcher
             // already hold both ends. Example: (0,0) to (3,1) gives (1,0) and (2,1).
             for (int j = x0 + 1; j < x1; ++j)
             {
-                if (steep)  // coords go in opposite direction
-                    x.Add(new System.Drawing.Point(y, j));
-                else        // coords match x and y
-                    x.Add(new System.Drawing.Point(j, y));
                 error = error - deltay;
                 if (error < 0)
                 {
                     y = y + step;
                     error += deltax;
                 }
+                if (steep)  // coords go in opposite direction
+                    x.Add(new System.Drawing.Point(y, j));
+                else        // coords match x and y
+                    x.Add(new System.Drawing.Point(j, y));
             }
 
             // Order is restored to run from pixel1 to pixel2 after end points were swapped.

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Xml;
-using Colorer;
+using Coloring;
 using Segmentation;
 using Bubbler;
 

@@ -77,10 +77,6 @@ namespace Tutorial
             g.FillPath(brush, cursorPath);
             g.DrawPath(pen, cursorPath);
             g.Dispose();
-            
-            // The Region follows the current path, so the control is neither drawn nor hit outside
-            // the outline.
-            this.Region = new System.Drawing.Region(cursorPath);
         }
         public void SetShape()
         {
@@ -164,7 +160,9 @@ namespace Tutorial
                     cursorPath.AddEllipse(0, 0, 10, 10);
                     break;
             }
-            // Repaint so OnPaint draws the new path and resets the Region to it.
+            // The Region follows the new path, so the control is neither drawn nor hit outside
+            // the outline; the repaint then draws the new path inside it.
+            this.Region = new System.Drawing.Region(cursorPath);
             Refresh();
         }
         public void SetState(State state)

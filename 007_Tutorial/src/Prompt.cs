@@ -39,6 +39,7 @@ namespace Tutorial
 			{
 			wplayer=new WindowsMediaPlayerClass();
 			wplayer.windowlessVideo=true;
+			wplayer.settings.volume=volume;
 			}
 		catch
 			{}
