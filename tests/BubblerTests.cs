@@ -10,7 +10,7 @@ namespace Tests
 {
     public class BubblerTests
     {
-        private static Bubble Make(Shape.Letter letter)
+        internal static Bubble Make(Shape.Letter letter)
         {
             Bubble bubble = new Bubble();
             bubble.SetShape(letter);

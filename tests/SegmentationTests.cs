@@ -119,11 +119,7 @@ namespace Tests
         public void ASavedCartoonIsRebuiltWithItsRegionsAndBubbles()
         {
             Segmentator segmentator = new Segmentator(Photos.Shapes(), 300, 200, 150, 100);
-            Bubble bubble = new Bubble();
-            bubble.SetShape(Shape.Letter.e);
-            bubble.font = new Font(FontFamily.GenericSansSerif, 12f);
-            bubble.text = "Hi there";
-            segmentator.bubbles.Add(bubble);
+            segmentator.bubbles.Add(BubblerTests.Make(Shape.Letter.e));
 
             string file = Path.GetTempFileName();
             SegmentatorSerializer.Save(new SegmentatorSerializable(segmentator), file);
@@ -134,7 +130,7 @@ namespace Tests
             for (int y = 0; y < 100; y += 3)
                 for (int x = 0; x < 150; x += 3)
                     Assert.Equal(segmentator.pyramid.GetColor(x, y), restored.pyramid.GetColor(x, y));
-            Assert.Equal("Hi there", ((Bubble)Assert.Single(restored.bubbles)).text);
+            Assert.Equal("Hi", ((Bubble)Assert.Single(restored.bubbles)).text);
 
             File.WriteAllText(file, "not a save");
             Assert.Null(SegmentatorSerializer.Read(file));

@@ -36,11 +36,7 @@ namespace Tests
         public void TheCartoonIsWrittenAsSvg()
         {
             Segmentator segmentator = new Segmentator(Photos.Shapes(), 300, 200, 150, 100);
-            Bubble bubble = new Bubble();
-            bubble.SetShape(Shape.Letter.c);
-            bubble.font = new Font(FontFamily.GenericSansSerif, 10f);
-            bubble.text = "Hello";
-            segmentator.bubbles.Add(bubble);
+            segmentator.bubbles.Add(BubblerTests.Make(Shape.Letter.c));
 
             StillSvg still = new StillSvg(300, 200, 0f);
             still.AddData(new Outlines(segmentator.sketch.Scale(150, 100)), new Fills(segmentator.pyramid),
@@ -99,7 +95,7 @@ namespace Tests
             Assert.True(outlines >= 2);
 
             XmlNode text = Assert.Single(svg.GetElementsByTagName("text").Cast<XmlNode>());
-            Assert.Equal("Hello", text.InnerText);
+            Assert.Equal("Hi", text.InnerText);
             Assert.Contains(svg.GetElementsByTagName("path").Cast<XmlNode>(), n => n.Attributes["class"].Value == "bubblePath");
 
             still.ToFile("");
