@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Bubbler;
 using Segmentation;
 using Sketcher;
@@ -29,6 +32,33 @@ namespace Tests
         private static Color At(Pyramid pyramid, Point p)
         {
             return pyramid.GetColor(p.X, p.Y);
+        }
+
+        /// <summary>
+        /// A serializable type that is no part of a save file; it notes when it is made.
+        /// </summary>
+        [Serializable]
+        private class Stranger
+        {
+            public static bool made;
+
+            [OnDeserialized]
+            private void Made(StreamingContext context)
+            {
+                made = true;
+            }
+        }
+
+        /// <summary>
+        /// A save file holding a Stranger instead of a pyramid or a cartoon.
+        /// </summary>
+        private static string StrangerFile()
+        {
+            string file = Path.GetTempFileName();
+            using (Stream stream = File.Create(file))
+                new BinaryFormatter().Serialize(stream, new Stranger());
+            Stranger.made = false;
+            return file;
         }
 
         [Fact]
@@ -82,6 +112,9 @@ namespace Tests
             pyramid.Undo();
             Assert.Equal(red, At(pyramid, box));
             Assert.Equal(blue, At(pyramid, disc));
+            // The box's outline, rebuilt at every step, is as long as its contours.
+            Border outline = (Border)pyramid.borders.borders[pyramid.pixelGroup[box.X + box.Y * pyramid.width]];
+            Assert.Equal(outline.assemblies.Cast<Assembly>().Sum(a => a.length), outline.length);
             pyramid.Redo();
             Assert.Equal(merged, At(pyramid, disc));
 
@@ -113,6 +146,12 @@ namespace Tests
 
             Assert.True(restored.Merge(Photos.InBox.X, Photos.InBox.Y, Photos.InDisc.X, Photos.InDisc.Y));
             Assert.Equal(At(restored, Photos.InBox), At(restored, Photos.InDisc));
+
+            // A file naming another type is refused before that type is made.
+            file = StrangerFile();
+            Assert.Throws<SerializationException>(() => PyramidSerializer.Read(file));
+            Assert.False(Stranger.made);
+            File.Delete(file);
         }
 
         [Fact]
@@ -134,6 +173,11 @@ namespace Tests
 
             File.WriteAllText(file, "not a save");
             Assert.Null(SegmentatorSerializer.Read(file));
+            File.Delete(file);
+
+            file = StrangerFile();
+            Assert.Null(SegmentatorSerializer.Read(file));
+            Assert.False(Stranger.made);
             File.Delete(file);
         }
     }

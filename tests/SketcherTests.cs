@@ -53,6 +53,11 @@ namespace Tests
             }
             Assert.Contains(new PointF(2, 7.5f), marked);
             Assert.Contains(new PointF(5, 7.5f), marked);
+
+            // Computing them again gives the same edges.
+            bool[] edges = outline.edges;
+            outline.ComputeEdges();
+            Assert.Equal(edges, outline.edges);
         }
 
         [Fact]

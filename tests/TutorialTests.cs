@@ -63,6 +63,16 @@ namespace Tests
             cursor.SetState(Tutorial.Cursor.State.SmallEraser);
             Assert.Equal(new RectangleF(0, 0, 10, 10), cursor.Region.GetBounds(g), new Within(1));
 
+            // Painted into a parent's Graphics, the pointer leaves it to the parent.
+            Bitmap bitmap = new Bitmap(20, 20);
+            using (Graphics paint = Graphics.FromImage(bitmap))
+            {
+                Painter.Paint(cursor, paint);
+                paint.FillRectangle(Brushes.Red, 15, 0, 5, 5);
+            }
+            Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(5, 5).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(17, 2).ToArgb());
+
             Form form = new Form();
             Click click = new Click();
             form.Controls.Add(click);
@@ -99,6 +109,17 @@ namespace Tests
                 new BinaryFormatter().Serialize(stream, new System.Collections.ArrayList { 1 });
             Assert.Throws<SerializationException>(() => DataSerializer.Read(file));
             File.Delete(file);
+        }
+
+        /// <summary>
+        /// Paints a control into a given Graphics, as its parent may.
+        /// </summary>
+        private class Painter : Control
+        {
+            public static void Paint(Control control, Graphics graphics)
+            {
+                new Painter().InvokePaint(control, new PaintEventArgs(graphics, control.ClientRectangle));
+            }
         }
 
         private class Within : System.Collections.Generic.IEqualityComparer<RectangleF>

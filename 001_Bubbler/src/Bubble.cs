@@ -82,12 +82,15 @@ namespace Bubbler
 	            fillType == Colorer.FillType.Canvas)
 	        {
 	            // The texture is sized to the scaled outline's bounds, rounded up so the fill
-	            // covers fractional edges; a brush created from it is never transformed, so the
-	            // pattern tiles from the page origin rather than from the bubble.
+	            // covers fractional edges; the brush is moved to the bounds' corner, so the
+	            // pattern tiles from the bubble rather than from the page origin.
 	            texture = Colorer.BubbleTexture((int) Math.Ceiling(path.GetBounds().Width),
 	                                            (int) Math.Ceiling(path.GetBounds().Height),
 	                                            fillType);
-	            brush = new TextureBrush(texture);
+	            brush.Dispose();
+	            TextureBrush textureBrush = new TextureBrush(texture);
+	            textureBrush.TranslateTransform(path.GetBounds().X, path.GetBounds().Y);
+	            brush = textureBrush;
 	        }
 			g.FillPath(brush,path);
 			brush.Dispose();
@@ -101,6 +104,7 @@ namespace Bubbler
 				g.DrawPath(pen,path);
 				pen.Dispose();
 			}
+			path.Dispose();
 			
 			brush = new SolidBrush(Color.Black);
 				
@@ -200,10 +204,16 @@ namespace Bubbler
 		public void SetShape(Shape.Letter letter)
 		{
 			this.letter = letter;
+			if(shape != null)
+				shape.Dispose();
 			shape = new Shape(letter);
 			// Clearing the caches and scale forces the next Scale call to rebuild from the new
 			// shape.
+			if(scaledPath != null)
+				scaledPath.Dispose();
 			scaledPath = null;
+			if(scaledRegion != null)
+				scaledRegion.Dispose();
 			scaledRegion = null;
 			scalex = 0;
 			scaley = 0;

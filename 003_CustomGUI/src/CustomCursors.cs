@@ -25,7 +25,13 @@ namespace CustomGUI
 
             g.DrawPath(p, graphicsPath);
 
+            // The cursor owns the icon handle and frees it when it is disposed.
             Cursor c = new Cursor(b.GetHicon());
+
+            graphicsPath.Dispose();
+            p.Dispose();
+            g.Dispose();
+            b.Dispose();
 
             return c;
         }
@@ -62,6 +68,7 @@ namespace CustomGUI
             sb.Dispose();
             p.Dispose();
             g.Dispose();
+            b.Dispose();
 
             return c;
         }

@@ -52,6 +52,7 @@ namespace Segmentation
             blocks = new ArrayList();
             assemblies = new ArrayList();
             blockIds = new Hashtable();
+            length = 0;
 
             Group border = (Group)pyramid.groups[groupId];
             // Edge ids from edgeLevelOffset[1] upward are higher-level edges. They are expanded

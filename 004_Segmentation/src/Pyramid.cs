@@ -153,7 +153,7 @@ namespace Segmentation
 			// Create and prepare a bitmap for ReadImage
 			if (photo.Width == width && photo.Height == height)
 			{
-				// Sizes already match, so the photo is copied without resampling.
+				// Sizes already match, so the photo is copied pixel for pixel, whatever its DPI.
 				bitmap = new Bitmap(width, height);
 				
 				Graphics graphics = Graphics.FromImage(bitmap);
@@ -161,7 +161,7 @@ namespace Segmentation
 				graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 				graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
 				graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-				graphics.DrawImageUnscaled(photo, 0, 0);
+				graphics.DrawImage(photo, 0, 0, width, height);
 				graphics.Dispose();
 			}
 			else

@@ -19,13 +19,20 @@ namespace Segmentation
             FileInfo info = new FileInfo(fileName);
             Stream stream = File.Open(fileName, FileMode.Open, FileAccess.Read);
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new SaveFileBinder();
 
-            // Creating serializable class.
-            PyramidSerializable serializable = (PyramidSerializable)formatter.Deserialize(stream);
-            stream.Close();
+            try
+            {
+                // Creating serializable class.
+                PyramidSerializable serializable = (PyramidSerializable)formatter.Deserialize(stream);
 
-            // Returning serialized class.
-            return serializable;
+                // Returning serialized class.
+                return serializable;
+            }
+            finally
+            {
+                stream.Close();
+            }
         }
 
         /// <summary>
@@ -39,8 +46,14 @@ namespace Segmentation
             // Storing pyramid.
             Stream stream = File.Open(fileName, FileMode.Create);
             BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Serialize(stream, pyr);
-            stream.Close();
+            try
+            {
+                formatter.Serialize(stream, pyr);
+            }
+            finally
+            {
+                stream.Close();
+            }
         }
     }
 }

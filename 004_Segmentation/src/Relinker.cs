@@ -391,8 +391,10 @@ namespace Segmentation
             for (j = pyramid.pixelChild[parent]; j != -1; j = pyramid.pixelSib[j])
                 pyramid.edgeSib[edgeOffset - pixelOffset + j] = 0;
 
-            Articulation(oldPixel);
-            Articulation(parent);
+            // As in Articulation(), a child set that outgrows the tree buffers doubles them and
+            // is searched again.
+            while (!Articulation(oldPixel)) ExpandTree();
+            while (!Articulation(parent)) ExpandTree();
 
             ulong tr = 0, tg = 0, tb = 0;
 

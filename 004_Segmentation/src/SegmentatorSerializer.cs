@@ -20,6 +20,7 @@ namespace Segmentation
             FileInfo info = new FileInfo(fileName);
             Stream stream = File.Open(fileName, FileMode.Open, FileAccess.Read);
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new SaveFileBinder();
 
             try
             {
@@ -53,9 +54,15 @@ namespace Segmentation
             // Storing segmentator.
             Stream stream = File.Open(fileName, FileMode.Create);
             BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Serialize(stream, segmentator);
-            stream.Close();
-            stream.Dispose();
+            try
+            {
+                formatter.Serialize(stream, segmentator);
+            }
+            finally
+            {
+                stream.Close();
+                stream.Dispose();
+            }
         }
     }
 }

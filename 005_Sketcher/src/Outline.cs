@@ -78,6 +78,9 @@ namespace Sketcher
 			rightPixel0 = new Point(-1,-1);
 			for(int i=0; i<edges.Length; i++)
 				edges[i] = false;
+			// SetEdge clears marked0 as it goes, so each run starts again from the held cells.
+			for(int i=0; i<marked.Length; i++)
+				marked0[i] = marked[i]>0;
 
 			for(int i=0; i<hysteresis.lines.Count; i++)
 			{

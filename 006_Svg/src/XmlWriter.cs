@@ -269,7 +269,7 @@ namespace Svg {
           // once the fade ends, so the edge does not show before the region has faded in.
           if (opacity == 0) {
             attribute.Value = "0";
-          } else if (opacity == 1) {
+          } else {
             attribute.Value = "1";
           }
           node.Attributes.Append(attribute);
@@ -503,8 +503,7 @@ namespace Svg {
           attribute.Value = "#pen";
           node.Attributes.Append(attribute);
           attribute = this.xml.CreateAttribute("dur");
-          // This value is formatted without numberFormat, unlike the other durations.
-          attribute.Value = remainingColorsDuration.ToString() + "s";
+          attribute.Value = remainingColorsDuration.ToString(this.numberFormat) + "s";
           node.Attributes.Append(attribute);
           attribute = this.xml.CreateAttribute("fill");
           attribute.Value = "freeze";
@@ -955,8 +954,12 @@ namespace Svg {
 
         // calcula tamanho da fonte para ajustá-la na página
         Graphics graphics = Graphics.FromHwnd(IntPtr.Zero);
-        Font font = new Font(new FontFamily(fontFamily), 1000);
+        FontFamily family = new FontFamily(fontFamily);
+        Font font = new Font(family, 1000);
         SizeF textSize = graphics.MeasureString((string)text[j], font);
+        font.Dispose();
+        family.Dispose();
+        graphics.Dispose();
         double fontSize1 = 1000 * width / textSize.Width;
         double fontSize2 = fontSize1 / 3;
         node = this.xml.CreateElement("animate");
@@ -1048,7 +1051,7 @@ namespace Svg {
       // tempo
       node = penColorsAnimationNode.SelectSingleNode("animateMotion[@id='colorPenFinalMotion']");
       if (node != null) {
-        node.Attributes["dur"].Value = remainingColorsDuration.ToString() + "s";
+        node.Attributes["dur"].Value = remainingColorsDuration.ToString(this.numberFormat) + "s";
         node.Attributes["begin"].Value = "colorAnimation" + (vipColorsCount - 1).ToString(this.numberFormat) + ".end";
       }
 
@@ -1140,8 +1143,7 @@ namespace Svg {
         attribute.Value = "#pen";
         node.Attributes.Append(attribute);
         attribute = this.xml.CreateAttribute("dur");
-        // These two durations are formatted without numberFormat, unlike AddColorsAnimation.
-        attribute.Value = colorPenChangeDuration.ToString() + "s";
+        attribute.Value = colorPenChangeDuration.ToString(this.numberFormat) + "s";
         node.Attributes.Append(attribute);
         attribute = this.xml.CreateAttribute("fill");
         attribute.Value = "freeze";
@@ -1175,7 +1177,7 @@ namespace Svg {
         attribute.Value = "fill";
         node.Attributes.Append(attribute);
         attribute = this.xml.CreateAttribute("dur");
-        attribute.Value = colorPenChangeDuration.ToString() + "s";
+        attribute.Value = colorPenChangeDuration.ToString(this.numberFormat) + "s";
         node.Attributes.Append(attribute);
         attribute = this.xml.CreateAttribute("fill");
         attribute.Value = "freeze";

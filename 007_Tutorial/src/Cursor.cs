@@ -42,6 +42,12 @@ namespace Tutorial
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                pen.Dispose();
+                brush.Dispose();
+                cursorPath.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -76,10 +82,11 @@ namespace Tutorial
             Graphics g = pe.Graphics;
             g.FillPath(brush, cursorPath);
             g.DrawPath(pen, cursorPath);
-            g.Dispose();
         }
         public void SetShape()
         {
+            if (cursorPath != null)
+                cursorPath.Dispose();
             switch (state)
             {
                 case State.Regular:

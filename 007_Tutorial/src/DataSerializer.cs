@@ -16,10 +16,16 @@ namespace Tutorial
         {
             BinaryFormatter b = new BinaryFormatter();
             b.Binder = new typeconvertor();
-            DataSerializable data = (DataSerializable)b.Deserialize(stream);
-            stream.Close();
-            stream.Dispose();
-            return data;
+            try
+            {
+                DataSerializable data = (DataSerializable)b.Deserialize(stream);
+                return data;
+            }
+            finally
+            {
+                stream.Close();
+                stream.Dispose();
+            }
         }
         public static DataSerializable Read(string fileName)
         {
@@ -27,10 +33,16 @@ namespace Tutorial
             Stream stream = File.Open(fileName, FileMode.Open, FileAccess.Read);
             BinaryFormatter b = new BinaryFormatter();
             b.Binder = new typeconvertor();
-            DataSerializable data = (DataSerializable)b.Deserialize(stream);
-            stream.Close();
-            stream.Dispose();
-            return data;
+            try
+            {
+                DataSerializable data = (DataSerializable)b.Deserialize(stream);
+                return data;
+            }
+            finally
+            {
+                stream.Close();
+                stream.Dispose();
+            }
         }
         
         public static void Save(DataSerializable data, string fileName)

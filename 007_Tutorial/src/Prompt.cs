@@ -59,6 +59,9 @@ namespace Tutorial
 		{
 		if(disposing && components!=null)
 			components.Dispose();
+		// Narration stops with the balloon.
+		if(disposing && wplayer!=null)
+			wplayer.controls.stop();
 		base.Dispose(disposing);
 		}
 
