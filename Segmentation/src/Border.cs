@@ -54,13 +54,13 @@ namespace Segmentation
             blockIds = new Hashtable();
             length = 0;
 
-            Group border = (Group)pyramid.groups[groupId];
+            Group group = (Group)pyramid.groups[groupId];
             // Edge ids from edgeLevelOffset[1] upward are higher-level edges. They are expanded
             // through edgeChild and edgeSib until edges below this value are reached.
             int lastLevelEdgeId = pyramid.edgeLevelOffset[1];
-            for (int i = 0; i < border.nodes.Count; ++i)
+            for (int i = 0; i < group.nodes.Count; ++i)
             {
-                int iPixel = (int)border.nodes[i];
+                int iPixel = (int)group.nodes[i];
                 // edgePair stores two pixel ids per edge, so edge e uses slots 2e and 2e+1.
                 // edgeMap gives the first edge that starts at this pixel. The loop relies on edges
                 // with the same start pixel being stored next to each other.
@@ -534,7 +534,7 @@ namespace Segmentation
                 }
             }
             // check if all internal assemblies are withing any of the external ones
-            bool level1 = true;
+            bool holesInside = true;
             // Bounding boxes of the outer contours, grown pixel by pixel from the first pixel of
             // the first piece.
             ArrayList mainRects = new ArrayList();
@@ -584,19 +584,19 @@ namespace Segmentation
             // No outer contour was found, so the region falls back to the frame.
             if (mainRects.Count == 0)
             {
-                level1 = false;
+                holesInside = false;
             }
             else
             {
                 for (int i = 0; i < assemblies.Count; ++i)
                 {
-                    Assembly assc = (Assembly)assemblies[i];
-                    if (!assc.external)
+                    Assembly assembly = (Assembly)assemblies[i];
+                    if (!assembly.external)
                     {
-                        for (int j = 0; j < assc.pieces.Count && level1; ++j)
+                        for (int j = 0; j < assembly.pieces.Count && holesInside; ++j)
                         {
-                            Piece piece = (Piece)assc.pieces[j];
-                            for (int k = 0; k < piece.pixels.Length && level1; ++k)
+                            Piece piece = (Piece)assembly.pieces[j];
+                            for (int k = 0; k < piece.pixels.Length && holesInside; ++k)
                             {
                                 bool found = false;
                                 for (int x = 0; x < mainRects.Count; ++x)
@@ -613,9 +613,9 @@ namespace Segmentation
                                 }
                                 if (!found)
                                 {
-                                    level1 = false;
+                                    holesInside = false;
                                     // This exits only the pixel loop. The piece loop also stops
-                                    // because it tests level1, and later assemblies skip their
+                                    // because it tests holesInside, and later assemblies skip their
                                     // inner loops.
                                     break;   // Precondition failed
                                 }
@@ -626,7 +626,7 @@ namespace Segmentation
             }
             // Fallback: add the full frame as one outer contour, going clockwise from (0,0).
             // Assemblies already built are kept, and length is not changed.
-            if (!level1)
+            if (!holesInside)
             {
                 Assembly assembly = new Assembly(groupId);
                 ArrayList pixels = new ArrayList();

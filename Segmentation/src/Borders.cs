@@ -122,8 +122,6 @@ namespace Segmentation
 			Point s1 = new Point(pt2.X - pt1.X, pt2.Y - pt1.Y);
 			Point s2 = new Point(pt3.X - pt2.X, pt3.Y - pt2.Y);
 			
-			int rez = 0;
-			
 			if (s1.X >= 1) {
 				if (s2.X >= 1)
 					return 0;
@@ -162,7 +160,7 @@ namespace Segmentation
 					return 0;
 			}
 
-			return rez;
+			return 0;
 		}
 	}
 	

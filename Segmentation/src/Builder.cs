@@ -101,7 +101,6 @@ namespace Segmentation
 					// endpoint.
 					for(prevLevelEdgePairPosition = 2*pyramid.edgeMap[ptrPixel]; prevLevelEdgePairPosition < 2*pyramid.edgeLevelOffset[level] && pyramid.edgePair[prevLevelEdgePairPosition] == ptrPixel; prevLevelEdgePairPosition += 2)
 					{
-						int indexParent = pyramid.edgePair[prevLevelEdgePairPosition+1];
 						int parent = pyramid.pixelParent[pyramid.edgePair[prevLevelEdgePairPosition+1]];
 						if(i <= parent)
 						{
@@ -184,7 +183,7 @@ namespace Segmentation
 				pyramid.edgeArea[levelEdgeOffset+i] = 0;
 			}
 			
-			//Accummulate edge areas
+			//Accumulate edge areas
 			if(level == 1)
 			{
 				for(int i = prevEdgeLevelOffset; i < levelEdgeOffset; ++i)

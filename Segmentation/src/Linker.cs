@@ -301,8 +301,6 @@ namespace Segmentation
 
 			edgeVal = pyramid.edgeValue [ind];
 			colorVal = ColorDistance (3 * pyramid.edgePair [indEdgePair], 3 * pyramid.edgePair [indEdgePair + 1]);
-			Math.Min (pyramid.pixelArea [pyramid.edgePair [indEdgePair]], pyramid.pixelArea [pyramid.edgePair [indEdgePair + 1]]);
-			Math.Max (pyramid.pixelArea [pyramid.edgePair [indEdgePair]], pyramid.pixelArea [pyramid.edgePair [indEdgePair + 1]]);
 
 			// Equal weight for edge value and colour distance; e.g. edge 20 and colour 6 give 13.
 			double sim = generalWeight * edgeVal + (1.0 - generalWeight) * colorVal;

@@ -287,14 +287,14 @@ namespace Segmentation
                 candidates = new int[maxCandidates];
             }
 
-            int oldPixel = pyramid.pixelParent[node];
+            int oldParent = pyramid.pixelParent[node];
             int parent = 0, tcount = 0, n2 = 0;
             for (int i = 2 * pyramid.edgeMap[node]; i < 2 * edgeOffsetNext && pyramid.edgePair[i] == node; i += 2)
                 if (pyramid.edgePair[i] != pyramid.edgePair[i + 1])
                 {
                     int c = pyramid.edgePair[i + 1];
                     int p = pyramid.pixelParent[c];
-                    if (p != oldPixel)
+                    if (p != oldParent)
                     {
                         bool found = false;
 
@@ -320,7 +320,7 @@ namespace Segmentation
                 n = 2 * pyramid.edgeReverse[a];
                 int c = pyramid.edgePair[n];
                 int p = pyramid.pixelParent[c];
-                if (p != oldPixel)
+                if (p != oldParent)
                 {
                     bool found = false;
 
@@ -343,10 +343,10 @@ namespace Segmentation
 
             if (tcount <= 0) return false;
 
-            parent = oldPixel;
+            parent = oldParent;
             // A candidate wins only with a strictly lower score than the current parent, so ties
             // keep the node where it is.
-            score = Score(node, oldPixel);
+            score = Score(node, oldParent);
             n2 = 0;
             for (int n3 = 0; n3 < tcount; n3++)
             {
@@ -361,11 +361,11 @@ namespace Segmentation
                 n2++;
             }
 
-            if (parent == oldPixel) return false;
+            if (parent == oldParent) return false;
 
             // Unlinks the node from its old parent's sibling list and pushes it onto the front of
             // the new parent's list; the old list is walked only when the node is not its head.
-            int oldParent = pyramid.pixelChild[oldPixel];
+            int oldFirstChild = pyramid.pixelChild[oldParent];
             int oldSibling = pyramid.pixelSib[node];
             j = 0;
             pyramid.pixelParent[node] = parent;
@@ -374,45 +374,45 @@ namespace Segmentation
             pyramid.pixelChild[parent] = node;
             pyramid.pixelSib[node] = newSibling;
 
-            if (oldParent == node) pyramid.pixelChild[oldPixel] = oldSibling;
+            if (oldFirstChild == node) pyramid.pixelChild[oldParent] = oldSibling;
             else
             {
-                for (j = oldParent; j != -1 && pyramid.pixelSib[j] != node; j = pyramid.pixelSib[j]) ;
+                for (j = oldFirstChild; j != -1 && pyramid.pixelSib[j] != node; j = pyramid.pixelSib[j]) ;
                 pyramid.pixelSib[j] = oldSibling;
             }
 
-            pyramid.pixelArea[oldPixel] -= pyramid.pixelArea[node];
+            pyramid.pixelArea[oldParent] -= pyramid.pixelArea[node];
             pyramid.pixelArea[parent] += pyramid.pixelArea[node];
 
             // Articulation flags of both affected child sets are cleared and recomputed, because
             // their trees changed.
-            for (j = pyramid.pixelChild[oldPixel]; j != -1; j = pyramid.pixelSib[j])
+            for (j = pyramid.pixelChild[oldParent]; j != -1; j = pyramid.pixelSib[j])
                 pyramid.edgeSib[edgeOffset - pixelOffset + j] = 0;
             for (j = pyramid.pixelChild[parent]; j != -1; j = pyramid.pixelSib[j])
                 pyramid.edgeSib[edgeOffset - pixelOffset + j] = 0;
 
             // As in Articulation(), a child set that outgrows the tree buffers doubles them and
             // is searched again.
-            while (!Articulation(oldPixel)) ExpandTree();
+            while (!Articulation(oldParent)) ExpandTree();
             while (!Articulation(parent)) ExpandTree();
 
             ulong tr = 0, tg = 0, tb = 0;
 
             // Parent colour is the area-weighted mean of its children; ulong sums keep value times
             // area from overflowing.
-            for (j = pyramid.pixelChild[oldPixel]; j != -1; j = pyramid.pixelSib[j])
+            for (j = pyramid.pixelChild[oldParent]; j != -1; j = pyramid.pixelSib[j])
             {
                 tr += (ulong) pyramid.pixelValue[3 * j] * (ulong) pyramid.pixelArea[j];
                 tg += (ulong) pyramid.pixelValue[3 * j + 1] * (ulong) pyramid.pixelArea[j];
                 tb += (ulong) pyramid.pixelValue[3 * j + 2] * (ulong) pyramid.pixelArea[j];
             }
 
-            // The skip rule in Relink keeps oldPixel with some area after the move, so this
+            // The skip rule in Relink keeps oldParent with some area after the move, so this
             // division never sees zero from that path.
-            m = pyramid.pixelArea[oldPixel];
-            pyramid.pixelValue[3 * oldPixel] = (ushort) (tr / (ulong) m);
-            pyramid.pixelValue[3 * oldPixel + 1] = (ushort) (tg / (ulong) m);
-            pyramid.pixelValue[3 * oldPixel + 2] = (ushort) (tb / (ulong) m);
+            m = pyramid.pixelArea[oldParent];
+            pyramid.pixelValue[3 * oldParent] = (ushort) (tr / (ulong) m);
+            pyramid.pixelValue[3 * oldParent + 1] = (ushort) (tg / (ulong) m);
+            pyramid.pixelValue[3 * oldParent + 2] = (ushort) (tb / (ulong) m);
 
             tr = 0;
             tg = 0;
