@@ -313,7 +313,7 @@ namespace Sketcher
             if (sort)
             {
                 IComparer comparer =
-                    (IComparer) new Line.LineComparer();
+                    new Line.LineComparer();
                 // LineComparer puts longer lines first.
                 lines.Sort(comparer);
                 edgeLength = 0;
@@ -759,7 +759,7 @@ namespace Sketcher
         }
 
         /// <summary>
-        /// Bresednam's line drawing algorithm
+        /// Bresenham's line drawing algorithm
         /// </summary>
         /// <param name="pixel1">point 1</param>
         /// <param name="pixel2">point 2</param>
