@@ -29,7 +29,7 @@ namespace Tutorial
             {
                 // Resetting the tick count on every show restarts the full display time, even when
                 // the marker is shown again before the last showing ran out.
-                n = 0;
+                ticks = 0;
                 timer.Start();
             }
         }
@@ -90,7 +90,7 @@ namespace Tutorial
             this.ResumeLayout(false);
         }
         private System.Windows.Forms.Label lblClick;
-        private int n;
+        private int ticks;
         private System.Windows.Forms.Timer timer;
 
         protected override void OnPaint(PaintEventArgs pe)
@@ -101,11 +101,11 @@ namespace Tutorial
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            // n counts ticks: five ticks raise it from 0 to 5, and the sixth tick hides the
+            // Five ticks raise the count from 0 to 5, and the sixth tick hides the
             // marker.
-            if (n < 5)
+            if (ticks < 5)
             {
-                n++;
+                ticks++;
             }
             else
             {
