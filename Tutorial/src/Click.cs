@@ -101,8 +101,7 @@ namespace Tutorial
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            // Five ticks raise the count from 0 to 5, and the sixth tick hides the
-            // marker.
+            // Five ticks raise the count from 0 to 5, and the sixth tick hides the marker.
             if (ticks < 5)
             {
                 ticks++;
